@@ -1,0 +1,7 @@
+namespace MelleNix.enums
+{
+    public enum responseType
+    {
+
+    }
+}
