@@ -1,7 +1,7 @@
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
-using EvleriaPlugin;
+using NorenPlugin;
 using MelleNix.pipeclient;
 using System;
 using System.Collections;
@@ -102,7 +102,7 @@ namespace MelleNix
 
 		public Connect.Topic CreateTopic(int topicId, IList<string> topicInfo)
 		{
-			return new EvleriaFeedRTDTopic(this, topicId);
+			return new NorenFeedRTDTopic(this, topicId);
 		}
 
 		public object ConnectData(int topicId, ref Array strings, ref bool newValues)
@@ -139,7 +139,7 @@ namespace MelleNix
 				string exch = string.Empty;
 				string symbol = string.Empty;
 				string field = string.Empty;
-				EvleriaFeedRTDTopic evleriaFeedRTDTopic = (EvleriaFeedRTDTopic)topic;
+				NorenFeedRTDTopic evleriaFeedRTDTopic = (NorenFeedRTDTopic)topic;
 				string key = topicInfo[0];
 				field = topicInfo[1];
 				if (!Connect.mapEvleriaLinkData.ContainsKey(key))
@@ -165,14 +165,14 @@ namespace MelleNix
 				{
 					if (!Connect.mapSymbolTopics.ContainsKey(key))
 					{
-						List<EvleriaFeedRTDTopic> newTopics = new List<EvleriaFeedRTDTopic>();
+						List<NorenFeedRTDTopic> newTopics = new List<NorenFeedRTDTopic>();
 						newTopics.Add(evleriaFeedRTDTopic);
 						Connect.mapSymbolTopics.TryAdd(key, newTopics);
 						this.SendDataToServer(key);
 					}
 					else
 					{
-						List<EvleriaFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
+						List<NorenFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
 						topics.Add(evleriaFeedRTDTopic);
 						Connect.mapSymbolTopics[key] = topics;
 						this.UpdaterecoveryValue(key);
@@ -197,7 +197,7 @@ namespace MelleNix
 		public void DisconnectData(int topicId)
 		{
 			this.iCount--;
-			EvleriaFeedRTDTopic evleriaFeedRTDTopic = Enumerable.FirstOrDefault<EvleriaFeedRTDTopic>(Enumerable.SelectMany<List<EvleriaFeedRTDTopic>, EvleriaFeedRTDTopic>(Connect.mapSymbolTopics.Values, (List<EvleriaFeedRTDTopic> x) => x), (EvleriaFeedRTDTopic t) => t.TopicId == topicId);
+			NorenFeedRTDTopic evleriaFeedRTDTopic = Enumerable.FirstOrDefault<NorenFeedRTDTopic>(Enumerable.SelectMany<List<NorenFeedRTDTopic>, NorenFeedRTDTopic>(Connect.mapSymbolTopics.Values, (List<NorenFeedRTDTopic> x) => x), (NorenFeedRTDTopic t) => t.TopicId == topicId);
 			if (evleriaFeedRTDTopic != null)
 			{
 				this.DisconnectData(evleriaFeedRTDTopic);
@@ -245,9 +245,9 @@ namespace MelleNix
 		{
 			try
 			{
-				EvleriaFeedRTDTopic evleriaFeedRTDTopic = (EvleriaFeedRTDTopic)topic;
+				NorenFeedRTDTopic evleriaFeedRTDTopic = (NorenFeedRTDTopic)topic;
 				string key = evleriaFeedRTDTopic._symbol + "^" + evleriaFeedRTDTopic._exch;
-				List<EvleriaFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
+				List<NorenFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
 				if (topics != null)
 				{
 					if (topics.Contains(evleriaFeedRTDTopic))
@@ -279,11 +279,11 @@ namespace MelleNix
 		{
 			try
 			{
-				foreach (KeyValuePair<string, List<EvleriaFeedRTDTopic>> keyValuePair in Connect.mapSymbolTopics.ToArray<KeyValuePair<string, List<EvleriaFeedRTDTopic>>>())
+				foreach (KeyValuePair<string, List<NorenFeedRTDTopic>> keyValuePair in Connect.mapSymbolTopics.ToArray<KeyValuePair<string, List<NorenFeedRTDTopic>>>())
 				{
 					try
 					{
-						foreach (EvleriaFeedRTDTopic evleriaFeedRTDTopic in keyValuePair.Value)
+						foreach (NorenFeedRTDTopic evleriaFeedRTDTopic in keyValuePair.Value)
 						{
 							try
 							{
@@ -361,7 +361,7 @@ namespace MelleNix
 			int result;
 			try
 			{
-				EvleriaXLStores.dispatcher = Dispatcher.CurrentDispatcher;
+				NorenXLStores.dispatcher = Dispatcher.CurrentDispatcher;
 				Task.Factory.StartNew(delegate
 				{
 					LoginHelperProvider.getDefaultLoginHelper().EvleriaLogin();
@@ -394,7 +394,7 @@ namespace MelleNix
 
 		public static void ClientMessageReceivedHandler(object sender, ClientMessageReceivedEventArgs args)
 		{
-			XLLinkItem xllinkItem = ApiUtils.ProtoDeSerializer<XLLinkItem>(args.Message);
+			XLLinkItem xllinkItem = NorenXLStores.ProtoDeSerializer<XLLinkItem>(args.Message);
 			if (xllinkItem != null)
 			{
 				if (xllinkItem.IsInsert)
@@ -462,7 +462,7 @@ namespace MelleNix
 			});
 			Connect.mapEvleriaLinkData = new Dictionary<string, int>();
 			Connect.mapEvleriaLinkDataTemp = new Dictionary<string, int>();
-			EvleriaXLStores.dispatcher = Dispatcher.CurrentDispatcher;
+			NorenXLStores.dispatcher = Dispatcher.CurrentDispatcher;
 			Connect.RegisterEvents();
 			Task.Factory.StartNew(delegate
 			{
@@ -486,7 +486,7 @@ namespace MelleNix
 
 		public static void UpdateScripInExcel(XLLinkItem Scripdetails)
 		{
-			EvleriaXLStores.dispatcher.InvokeAsync(delegate
+			NorenXLStores.dispatcher.InvokeAsync(delegate
 			{
 				Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Connect.xlWorkBook.ActiveSheet;
 				Microsoft.Office.Interop.Excel.Range cell = (Microsoft.Office.Interop.Excel.Range)worksheet.Cells[Scripdetails.RowIndex, Scripdetails.ColIndex];
@@ -500,6 +500,16 @@ namespace MelleNix
 					",Value:",
 					Scripdetails.LTP.ToString()
 				}));
+			});
+		}
+
+		public static void InsertScripToExcel(XLLinkItem Scripdetails)
+		{
+			NorenXLStores.dispatcher.InvokeAsync(delegate
+			{
+				Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Connect.xlWorkBook.ActiveSheet;
+				Microsoft.Office.Interop.Excel.Range cell = (Microsoft.Office.Interop.Excel.Range)worksheet.Cells[Scripdetails.RowIndex, Scripdetails.ColIndex];
+				cell.Formula = "=RTD(\"" + Connect.ServerProgId + "\",,\"" + Scripdetails.Trading_Symbol + Connect.COZY_DISPLAY_DELIMETER + Scripdetails.Exchange + "\",\"LTP\")";
 			});
 		}
 
@@ -521,6 +531,11 @@ namespace MelleNix
 		public static bool IsDevExpressApp()
 		{
 			return true;
+		}
+
+		public static void RegisterEvents()
+		{
+			Connect.app.AfterCalculate += new AppEvents_AfterCalculateEventHandler(Connect.App_AfterCalculate);
 		}
 
 		public static void App_AfterCalculate()
@@ -599,6 +614,8 @@ namespace MelleNix
 
 		public const string ServerProgId = "MelleNix.Connect";
 
+		public const string PIPE_NAME = ".";
+
 		public IRTDUpdateEvent m_callback;
 
 		public static Dictionary<Connect.Topic, object> _dirtyTopics = new Dictionary<Connect.Topic, object>();
@@ -635,7 +652,7 @@ namespace MelleNix
 
 		public Timer _timer;
 
-		public static ConcurrentDictionary<string, List<EvleriaFeedRTDTopic>> mapSymbolTopics = new ConcurrentDictionary<string, List<EvleriaFeedRTDTopic>>();
+		public static ConcurrentDictionary<string, List<NorenFeedRTDTopic>> mapSymbolTopics = new ConcurrentDictionary<string, List<NorenFeedRTDTopic>>();
 
 		public int iCount = 0;
 

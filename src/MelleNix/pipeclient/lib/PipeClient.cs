@@ -192,7 +192,7 @@ namespace MelleNix.pipeclient
             catch (Exception e)
             {
                 Logger.Error(e);
-                Connect.oThis.pxll.AddLogMessage(e.ToString());
+                LogHelper.AddMessageToLog(e.ToString());
             }
         }
 
@@ -262,7 +262,7 @@ namespace MelleNix.pipeclient
             }
             catch (Exception ex)
             {
-                Connect.oThis.pxll.AddLogMessage(ex.ToString());
+                LogHelper.AddMessageToLog(ex.ToString());
             }
         }
 
@@ -273,7 +273,7 @@ namespace MelleNix.pipeclient
         {
             ServerConnectedEvent?.Invoke(this, new ServerConnectedEventArgs {ClientId = Id});
 
-            Connect.oThis.pxll.AddLogMessage("Connected to PipeServer");
+            LogHelper.AddMessageToLog("Connected to PipeServer");
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace MelleNix.pipeclient
         {
             ServerDisconnectedEvent?.Invoke(this, new ServerDisconnectedEventArgs {ClientId = Id});
 
-            Connect.oThis.pxll.AddLogMessage("Connection Terminated.");
+            LogHelper.AddMessageToLog("Connection Terminated.");
         }
 
         #endregion
