@@ -79,6 +79,7 @@ namespace MelleNix
 			Logger.Log("ServerStart");
 			Connect.oThis = this;
 			this.m_callback = callback;
+			Connect.StartConnection();
 			this.m_callback.HeartbeatInterval = 15;
 			this.StartTimer();
 			Connect.IsTimerStarted = true;
@@ -254,6 +255,9 @@ namespace MelleNix
 					{
 						topics.Remove(evleriaFeedRTDTopic);
 					}
+				}
+				if (topics.Count == 0)
+				{
 					if (Connect.mapEvleriaLinkData.ContainsKey(key))
 					{
 						Connect.mapEvleriaLinkData.Remove(key);
@@ -262,9 +266,6 @@ namespace MelleNix
 					{
 						Connect.mapEvleriaLinkDataTemp.Remove(key);
 					}
-				}
-				if (topics.Count == 0)
-				{
 					string content = evleriaFeedRTDTopic._exch + "|" + evleriaFeedRTDTopic._symbol + "#";
 					Connect._client.SendMessage(content);
 					Connect.mapSymbolTopics.TryRemove(key, out topics);
@@ -486,6 +487,13 @@ namespace MelleNix
 
 		public static void UpdateScripInExcel(XLLinkItem Scripdetails)
 		{
+			if (Connect.mapSymbolTopics.TryGetValue(Scripdetails.Trading_Symbol + Connect.COZY_DISPLAY_DELIMETER + Scripdetails.Exchange, out List<NorenFeedRTDTopic> topics))
+			{
+				foreach (NorenFeedRTDTopic topic in topics)
+				{
+					topic.SetValue(Scripdetails);
+				}
+			}
 			NorenXLStores.dispatcher.InvokeAsync(delegate
 			{
 				Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Connect.xlWorkBook.ActiveSheet;
@@ -704,7 +712,11 @@ namespace MelleNix
 
 			public void UpdateValue(object value)
 			{
-				this.m_value = value;
+				lock (this.m_server.oLock)
+				{
+					this.m_value = this.ProcessOutput(value);
+					Connect._dirtyTopics[this] = this.m_value;
+				}
 			}
 
 			private object ProcessOutput(object value)

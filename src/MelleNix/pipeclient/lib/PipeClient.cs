@@ -101,7 +101,10 @@ namespace MelleNix.pipeclient
             if (_pipeClient.IsConnected)
             {
                 ReadFromServer();
-                _pipeClient.ReadMode = PipeTransmissionMode.Message;
+                if (OperatingSystem.IsWindows())
+                {
+                    _pipeClient.ReadMode = PipeTransmissionMode.Message;
+                }
             }
 
             this.ClientMessageReceivedEvent += Connect.ClientMessageReceivedHandler;
@@ -116,7 +119,10 @@ namespace MelleNix.pipeclient
         {
             try
             {
-                _pipeClient.WaitForPipeDrain();
+                if (OperatingSystem.IsWindows())
+                {
+                    _pipeClient.WaitForPipeDrain();
+                }
             }
             finally
             {
@@ -226,7 +232,7 @@ namespace MelleNix.pipeclient
 
                 info.StringBuilder.Append(Encoding.UTF8.GetString(info.Buffer, 0, bytesRead));
 
-                if (!_pipeClient.IsMessageComplete)
+                if (OperatingSystem.IsWindows() && !_pipeClient.IsMessageComplete)
                 {
                     ReadFromServer(info);
                 }
