@@ -143,11 +143,6 @@ namespace MelleNix
 				NorenFeedRTDTopic evleriaFeedRTDTopic = (NorenFeedRTDTopic)topic;
 				string key = topicInfo[0];
 				field = topicInfo[1];
-				if (!Connect.mapEvleriaLinkData.ContainsKey(key))
-				{
-					Connect.mapEvleriaLinkData.Add(key, 0);
-					Connect.mapEvleriaLinkDataTemp.Add(key, 0);
-				}
 				string[] parts = key.Split(new char[]
 				{
 					'^'
@@ -161,6 +156,11 @@ namespace MelleNix
 				{
 					now = DateTime.Now;
 					return now.ToString("yyyy-MM-ddTHH:mm:ss") + "Parameter error";
+				}
+				if (!Connect.mapEvleriaLinkData.ContainsKey(key))
+				{
+					Connect.mapEvleriaLinkData.Add(key, 0);
+					Connect.mapEvleriaLinkDataTemp.Add(key, 0);
 				}
 				if (evleriaFeedRTDTopic.SetTopic(exch, symbol, field))
 				{
@@ -496,6 +496,10 @@ namespace MelleNix
 			}
 			NorenXLStores.dispatcher.InvokeAsync(delegate
 			{
+				if (Connect.xlWorkBook == null)
+				{
+					return;
+				}
 				Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Connect.xlWorkBook.ActiveSheet;
 				Microsoft.Office.Interop.Excel.Range cell = (Microsoft.Office.Interop.Excel.Range)worksheet.Cells[Scripdetails.RowIndex, Scripdetails.ColIndex];
 				cell.Formula = Scripdetails.LTP.ToString();

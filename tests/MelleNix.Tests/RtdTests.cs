@@ -1,10 +1,12 @@
 using System;
+using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MelleNix;
+using MelleNix.pipeclient;
 using NorenPlugin;
 using Xunit;
 
@@ -66,16 +68,43 @@ namespace MelleNix.Tests
             terminal.ConnectData(1, "RELIANCE-EQ^NSE", "LTP");
             terminal.ConnectData(2, "SBIN-EQ^BSE", "LTP");
             Assert.Equal("NSE|RELIANCE-EQBSE|SBIN-EQ", terminal.Read("NSE|RELIANCE-EQBSE|SBIN-EQ".Length));
+            terminal.ConnectData(3, "INFY-EQ", "LTP");
 
             Connect.App_AfterCalculate();
             Assert.Equal("NSE|RELIANCE-EQBSE|SBIN-EQ", terminal.Read("NSE|RELIANCE-EQBSE|SBIN-EQ".Length));
             Assert.Empty(Connect.mapEvleriaLinkDataTemp);
         }
 
+        [Fact]
+        public async Task TheTerminalQuittingWithARequestUnreadDisconnectsTheAddIn()
+        {
+            var terminal = new Terminal();
+            terminal.ConnectData(1, "RELIANCE-EQ^NSE", "LTP");
+            Assert.True((await Connect._client.SendMessage("NSE|RELIANCE-EQ").WaitAsync(TimeSpan.FromSeconds(5))).IsSuccess);
+            terminal.pipe.Dispose();
+
+            var deadline = DateTime.Now.AddSeconds(5);
+            while (Connect._client._pipeClient.IsConnected && DateTime.Now < deadline)
+                Thread.Sleep(50);
+            Assert.False(Connect._client._pipeClient.IsConnected);
+            terminal.Connect.ServerTerminate();
+        }
+
+        [Fact]
+        public async Task SendingWithoutTheTerminalRaisesTheErrorOnceThenFails()
+        {
+            Connect.oThis = new Connect();
+            var client = new PipeClient(LoginHelper.PipeName);
+            Assert.IsType<IOException>(Record.Exception(() => { client.SendMessage("NSE|RELIANCE-EQ"); }));
+
+            TaskResult sent = await client.SendMessage("NSE|RELIANCE-EQ").WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.False(sent.IsSuccess);
+        }
+
         private sealed class Terminal : IDisposable, IRTDUpdateEvent
         {
             public readonly Connect Connect = new Connect();
-            private readonly NamedPipeServerStream pipe = new NamedPipeServerStream(LoginHelper.PipeName,
+            public readonly NamedPipeServerStream pipe = new NamedPipeServerStream(LoginHelper.PipeName,
                 PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
             public Terminal()

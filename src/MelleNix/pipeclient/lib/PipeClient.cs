@@ -124,6 +124,10 @@ namespace MelleNix.pipeclient
                     _pipeClient.WaitForPipeDrain();
                 }
             }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+            }
             finally
             {
                 _pipeClient.Close();
@@ -147,11 +151,19 @@ namespace MelleNix.pipeclient
                 _pipeClient.BeginWrite(messageArray, 0, messageArray.Length,
                     asyncResult =>
                     {
-                        _pipeClient.EndWrite(asyncResult);
+                        try
+                        {
+                            _pipeClient.EndWrite(asyncResult);
 
-                        _pipeClient.Flush();
+                            _pipeClient.Flush();
 
-                        taskCompletionSource.SetResult(new TaskResult {IsSuccess = true});
+                            taskCompletionSource.SetResult(new TaskResult {IsSuccess = true});
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.Error(e);
+                            taskCompletionSource.SetResult(new TaskResult {IsSuccess = false, ErrorMessage = e.Message});
+                        }
 
                     }, null);
 
@@ -161,11 +173,13 @@ namespace MelleNix.pipeclient
             {
                 Logger.Error("Comunication channel is disactivated.");
 
-                if (Connect.oThis.bDisplayError)
+                if (!Connect.oThis.bDisplayError)
                 {
                     Connect.oThis.bDisplayError = true;
                     throw new IOException(@"Plugin not connected with the Noren Blink");
                 }
+
+                taskCompletionSource.SetResult(new TaskResult {IsSuccess = false, ErrorMessage = "Comunication channel is disactivated."});
             }
 
 
@@ -220,7 +234,15 @@ namespace MelleNix.pipeclient
 
         private void ReadFromServer(IAsyncResult asyncResult)
         {
-            int bytesRead = _pipeClient.EndRead(asyncResult);
+            int bytesRead = 0;
+            try
+            {
+                bytesRead = _pipeClient.EndRead(asyncResult);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+            }
 
             if (bytesRead > 0)
             {
