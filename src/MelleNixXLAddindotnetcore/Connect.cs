@@ -140,7 +140,7 @@ namespace MelleNix
 				string exch = string.Empty;
 				string symbol = string.Empty;
 				string field = string.Empty;
-				NorenFeedRTDTopic evleriaFeedRTDTopic = (NorenFeedRTDTopic)topic;
+				NorenFeedRTDTopic norenFeedRTDTopic = (NorenFeedRTDTopic)topic;
 				string key = topicInfo[0];
 				field = topicInfo[1];
 				string[] parts = key.Split(new char[]
@@ -162,19 +162,19 @@ namespace MelleNix
 					Connect.mapEvleriaLinkData.Add(key, 0);
 					Connect.mapEvleriaLinkDataTemp.Add(key, 0);
 				}
-				if (evleriaFeedRTDTopic.SetTopic(exch, symbol, field))
+				if (norenFeedRTDTopic.SetTopic(exch, symbol, field))
 				{
 					if (!Connect.mapSymbolTopics.ContainsKey(key))
 					{
 						List<NorenFeedRTDTopic> newTopics = new List<NorenFeedRTDTopic>();
-						newTopics.Add(evleriaFeedRTDTopic);
+						newTopics.Add(norenFeedRTDTopic);
 						Connect.mapSymbolTopics.TryAdd(key, newTopics);
 						this.SendDataToServer(key);
 					}
 					else
 					{
 						List<NorenFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
-						topics.Add(evleriaFeedRTDTopic);
+						topics.Add(norenFeedRTDTopic);
 						Connect.mapSymbolTopics[key] = topics;
 						this.UpdaterecoveryValue(key);
 					}
@@ -198,10 +198,10 @@ namespace MelleNix
 		public void DisconnectData(int topicId)
 		{
 			this.iCount--;
-			NorenFeedRTDTopic evleriaFeedRTDTopic = Enumerable.FirstOrDefault<NorenFeedRTDTopic>(Enumerable.SelectMany<List<NorenFeedRTDTopic>, NorenFeedRTDTopic>(Connect.mapSymbolTopics.Values, (List<NorenFeedRTDTopic> x) => x), (NorenFeedRTDTopic t) => t.TopicId == topicId);
-			if (evleriaFeedRTDTopic != null)
+			NorenFeedRTDTopic norenFeedRTDTopic = Enumerable.FirstOrDefault<NorenFeedRTDTopic>(Enumerable.SelectMany<List<NorenFeedRTDTopic>, NorenFeedRTDTopic>(Connect.mapSymbolTopics.Values, (List<NorenFeedRTDTopic> x) => x), (NorenFeedRTDTopic t) => t.TopicId == topicId);
+			if (norenFeedRTDTopic != null)
 			{
-				this.DisconnectData(evleriaFeedRTDTopic);
+				this.DisconnectData(norenFeedRTDTopic);
 			}
 		}
 
@@ -246,14 +246,14 @@ namespace MelleNix
 		{
 			try
 			{
-				NorenFeedRTDTopic evleriaFeedRTDTopic = (NorenFeedRTDTopic)topic;
-				string key = evleriaFeedRTDTopic._symbol + "^" + evleriaFeedRTDTopic._exch;
+				NorenFeedRTDTopic norenFeedRTDTopic = (NorenFeedRTDTopic)topic;
+				string key = norenFeedRTDTopic._symbol + "^" + norenFeedRTDTopic._exch;
 				List<NorenFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
 				if (topics != null)
 				{
-					if (topics.Contains(evleriaFeedRTDTopic))
+					if (topics.Contains(norenFeedRTDTopic))
 					{
-						topics.Remove(evleriaFeedRTDTopic);
+						topics.Remove(norenFeedRTDTopic);
 					}
 				}
 				if (topics.Count == 0)
@@ -266,7 +266,7 @@ namespace MelleNix
 					{
 						Connect.mapEvleriaLinkDataTemp.Remove(key);
 					}
-					string content = evleriaFeedRTDTopic._exch + "|" + evleriaFeedRTDTopic._symbol + "#";
+					string content = norenFeedRTDTopic._exch + "|" + norenFeedRTDTopic._symbol + "#";
 					Connect._client.SendMessage(content);
 					Connect.mapSymbolTopics.TryRemove(key, out topics);
 				}
@@ -284,20 +284,20 @@ namespace MelleNix
 				{
 					try
 					{
-						foreach (NorenFeedRTDTopic evleriaFeedRTDTopic in keyValuePair.Value)
+						foreach (NorenFeedRTDTopic norenFeedRTDTopic in keyValuePair.Value)
 						{
 							try
 							{
-								evleriaFeedRTDTopic.UpdateValue(evleriaFeedRTDTopic._value);
+								norenFeedRTDTopic.UpdateValue(norenFeedRTDTopic._value);
 							}
 							catch (InvalidOperationException ex)
 							{
 								Logger.Log(string.Concat(new string[]
 								{
 									"timer_tick data is not yet available due to:",
-									evleriaFeedRTDTopic._symbol,
+									norenFeedRTDTopic._symbol,
 									":",
-									evleriaFeedRTDTopic._exch,
+									norenFeedRTDTopic._exch,
 									":",
 									ex.Message
 								}));
@@ -557,7 +557,7 @@ namespace MelleNix
 
 		public static void SendDataToNamedPipeServer()
 		{
-			string whiteSpace = string.Empty;
+			string exch = string.Empty;
 			string symbol = string.Empty;
 			if (!Connect.IsTimerStarted)
 			{
@@ -571,11 +571,11 @@ namespace MelleNix
 					'^'
 				});
 				symbol = parts[0];
-				whiteSpace = parts[1];
-				if (!string.IsNullOrEmpty(whiteSpace) && !string.IsNullOrEmpty(symbol))
+				exch = parts[1];
+				if (!string.IsNullOrEmpty(exch) && !string.IsNullOrEmpty(symbol))
 				{
-					string content = whiteSpace + "|" + symbol;
-					if (whiteSpace != symbol && !string.IsNullOrWhiteSpace(content))
+					string content = exch + "|" + symbol;
+					if (exch != symbol && !string.IsNullOrWhiteSpace(content))
 					{
 						Connect._client.SendMessage(content);
 					}
@@ -591,11 +591,11 @@ namespace MelleNix
 				'^'
 			});
 			string symbol = parts[0];
-			string whiteSpace = parts[1];
-			if (!string.IsNullOrEmpty(whiteSpace) && !string.IsNullOrEmpty(symbol))
+			string exch = parts[1];
+			if (!string.IsNullOrEmpty(exch) && !string.IsNullOrEmpty(symbol))
 			{
-				string content = whiteSpace + "|" + symbol;
-				if (whiteSpace != symbol && !string.IsNullOrWhiteSpace(content))
+				string content = exch + "|" + symbol;
+				if (exch != symbol && !string.IsNullOrWhiteSpace(content))
 				{
 					Connect._client.SendMessage(content);
 				}
