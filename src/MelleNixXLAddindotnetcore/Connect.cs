@@ -97,7 +97,7 @@ namespace MelleNix
 
 		public void StartTimer()
 		{
-			this._timer = new Timer(new TimerCallback(this.timer_tick), null, 0, 1000);
+			this._timer = new Timer(this.timer_tick, null, 0, 1000);
 			Connect.IsTimerStarted = true;
 		}
 
@@ -133,20 +133,15 @@ namespace MelleNix
 
 		public object ConnectData(Connect.Topic topic, IList<string> topicInfo, ref bool newValues)
 		{
-			DateTime now;
 			try
 			{
-				int count = topicInfo.Count;
 				string exch = string.Empty;
 				string symbol = string.Empty;
 				string field = string.Empty;
 				NorenFeedRTDTopic norenFeedRTDTopic = (NorenFeedRTDTopic)topic;
 				string key = topicInfo[0];
 				field = topicInfo[1];
-				string[] parts = key.Split(new char[]
-				{
-					'^'
-				});
+				string[] parts = key.Split(Connect.COZY_DISPLAY_DELIMETER);
 				if (parts.Length > 1)
 				{
 					symbol = parts[0];
@@ -154,8 +149,7 @@ namespace MelleNix
 				}
 				else
 				{
-					now = DateTime.Now;
-					return now.ToString("yyyy-MM-ddTHH:mm:ss") + "Parameter error";
+					return DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "Parameter error";
 				}
 				if (!Connect.mapEvleriaLinkData.ContainsKey(key))
 				{
@@ -190,15 +184,13 @@ namespace MelleNix
 				}
 				Logger.Log("ConnectData error=" + ex.ToString());
 			}
-			now = DateTime.Now;
-			string result = now.ToString("yyyy-MM-ddTHH:mm:ss") + "Parameter error";
-			return result;
+			return DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "Parameter error";
 		}
 
 		public void DisconnectData(int topicId)
 		{
 			this.iCount--;
-			NorenFeedRTDTopic norenFeedRTDTopic = Enumerable.FirstOrDefault<NorenFeedRTDTopic>(Enumerable.SelectMany<List<NorenFeedRTDTopic>, NorenFeedRTDTopic>(Connect.mapSymbolTopics.Values, (List<NorenFeedRTDTopic> x) => x), (NorenFeedRTDTopic t) => t.TopicId == topicId);
+			NorenFeedRTDTopic norenFeedRTDTopic = Connect.mapSymbolTopics.Values.SelectMany(x => x).FirstOrDefault(t => t.TopicId == topicId);
 			if (norenFeedRTDTopic != null)
 			{
 				this.DisconnectData(norenFeedRTDTopic);
@@ -232,7 +224,7 @@ namespace MelleNix
 			catch (Exception ex)
 			{
 				Logger.Log("RefreshData" + ex.ToString());
-				result = Enumerable.ToArray<char>("-1");
+				result = "-1".ToArray();
 			}
 			return result;
 		}
@@ -247,7 +239,7 @@ namespace MelleNix
 			try
 			{
 				NorenFeedRTDTopic norenFeedRTDTopic = (NorenFeedRTDTopic)topic;
-				string key = norenFeedRTDTopic._symbol + "^" + norenFeedRTDTopic._exch;
+				string key = norenFeedRTDTopic._symbol + Connect.COZY_DISPLAY_DELIMETER + norenFeedRTDTopic._exch;
 				List<NorenFeedRTDTopic> topics = Connect.mapSymbolTopics[key];
 				if (topics != null)
 				{
@@ -280,7 +272,7 @@ namespace MelleNix
 		{
 			try
 			{
-				foreach (KeyValuePair<string, List<NorenFeedRTDTopic>> keyValuePair in Connect.mapSymbolTopics.ToArray<KeyValuePair<string, List<NorenFeedRTDTopic>>>())
+				foreach (KeyValuePair<string, List<NorenFeedRTDTopic>> keyValuePair in Connect.mapSymbolTopics.ToArray())
 				{
 					try
 					{
@@ -292,15 +284,7 @@ namespace MelleNix
 							}
 							catch (InvalidOperationException ex)
 							{
-								Logger.Log(string.Concat(new string[]
-								{
-									"timer_tick data is not yet available due to:",
-									norenFeedRTDTopic._symbol,
-									":",
-									norenFeedRTDTopic._exch,
-									":",
-									ex.Message
-								}));
+								Logger.Log("timer_tick data is not yet available due to:" + norenFeedRTDTopic._symbol + ":" + norenFeedRTDTopic._exch + ":" + ex.Message);
 							}
 						}
 						this.m_callback.UpdateNotify();
@@ -339,14 +323,11 @@ namespace MelleNix
 
 		public void ClearTopicOnExcelClose()
 		{
-			foreach (string key in Connect.mapSymbolTopics.Keys.ToArray<string>())
+			foreach (string key in Connect.mapSymbolTopics.Keys.ToArray())
 			{
 				try
 				{
-					string[] parts = key.Split(new char[]
-					{
-						'^'
-					});
+					string[] parts = key.Split(Connect.COZY_DISPLAY_DELIMETER);
 					string content = parts[1] + "|" + parts[0] + "#";
 					Connect._client.SendMessage(content);
 				}
@@ -403,23 +384,9 @@ namespace MelleNix
 					Connect.xlWorkBook = Connect.GetWorkBook(xllinkItem.FilePath);
 					Connect.InsertScripToExcel(xllinkItem);
 				}
-				else if (Connect.mapEvleriaLinkData.ContainsKey(xllinkItem.Trading_Symbol + "^" + xllinkItem.Exchange))
+				else if (Connect.mapEvleriaLinkData.ContainsKey(xllinkItem.Trading_Symbol + Connect.COZY_DISPLAY_DELIMETER + xllinkItem.Exchange))
 				{
-					Logger.Log(string.Concat(new string[]
-					{
-						"ClientMessageReceivedHandler->0",
-						xllinkItem.Trading_Symbol,
-						"^",
-						xllinkItem.Exchange,
-						" BidPrice1:",
-						xllinkItem.BidPrice1.ToString(),
-						" BidQty1=",
-						xllinkItem.BidQty1.ToString(),
-						" AskPrice1 = ",
-						xllinkItem.AskPrice1.ToString(),
-						" AskQty1=",
-						xllinkItem.AskQty1.ToString()
-					}));
+					Logger.Log("ClientMessageReceivedHandler->0" + xllinkItem.Trading_Symbol + "^" + xllinkItem.Exchange + " BidPrice1:" + xllinkItem.BidPrice1.ToString() + " BidQty1=" + xllinkItem.BidQty1.ToString() + " AskPrice1 = " + xllinkItem.AskPrice1.ToString() + " AskQty1=" + xllinkItem.AskQty1.ToString());
 					Connect.UpdateScripInExcel(xllinkItem);
 				}
 				string key = xllinkItem.Exchange + "|" + xllinkItem.Trading_Symbol;
@@ -436,10 +403,7 @@ namespace MelleNix
 
 		public void UpdaterecoveryValue(string sKey)
 		{
-			string[] parts = sKey.Split(new char[]
-			{
-				'^'
-			});
+			string[] parts = sKey.Split(Connect.COZY_DISPLAY_DELIMETER);
 			string symbol = parts[0];
 			string exchange = parts[1];
 			XLLinkItem xllinkItem = null;
@@ -503,15 +467,7 @@ namespace MelleNix
 				Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Connect.xlWorkBook.ActiveSheet;
 				Microsoft.Office.Interop.Excel.Range cell = (Microsoft.Office.Interop.Excel.Range)worksheet.Cells[Scripdetails.RowIndex, Scripdetails.ColIndex];
 				cell.Formula = Scripdetails.LTP.ToString();
-				Logger.Log(string.Concat(new string[]
-				{
-					"SentDataToExcel ",
-					Scripdetails.Exchange,
-					",",
-					Scripdetails.Trading_Symbol,
-					",Value:",
-					Scripdetails.LTP.ToString()
-				}));
+				Logger.Log("SentDataToExcel " + Scripdetails.Exchange + "," + Scripdetails.Trading_Symbol + ",Value:" + Scripdetails.LTP.ToString());
 			});
 		}
 
@@ -566,10 +522,7 @@ namespace MelleNix
 			}
 			foreach (KeyValuePair<string, int> keyValuePair in Connect.mapEvleriaLinkDataTemp)
 			{
-				string[] parts = keyValuePair.Key.Split(new char[]
-				{
-					'^'
-				});
+				string[] parts = keyValuePair.Key.Split(Connect.COZY_DISPLAY_DELIMETER);
 				symbol = parts[0];
 				exch = parts[1];
 				if (!string.IsNullOrEmpty(exch) && !string.IsNullOrEmpty(symbol))
@@ -586,10 +539,7 @@ namespace MelleNix
 
 		public void SendDataToServer(string sKey)
 		{
-			string[] parts = sKey.Split(new char[]
-			{
-				'^'
-			});
+			string[] parts = sKey.Split(Connect.COZY_DISPLAY_DELIMETER);
 			string symbol = parts[0];
 			string exch = parts[1];
 			if (!string.IsNullOrEmpty(exch) && !string.IsNullOrEmpty(symbol))
