@@ -70,7 +70,7 @@ namespace MelleNix
                     _value = xlItem.SymbolName;
                     break;
                 case eMktFields.Token:
-                    _value = (xlItem.Token);
+                    _value = xlItem.Token;
                     break;
                 case eMktFields.LTP:
                     SetValue(xlItem.LTP);
@@ -85,7 +85,7 @@ namespace MelleNix
                     SetValue(xlItem.LTQ);
                     break;
                 case eMktFields.OI:
-                    SetValue((xlItem.OI));
+                    SetValue(xlItem.OI);
                     break;
                 case eMktFields.PreviousClose:
                     SetValue(xlItem.Previous_Close);
@@ -130,7 +130,7 @@ namespace MelleNix
                     SetValue(xlItem.PercChangeOI);
                     break;
                 case eMktFields.LotSize:
-                    SetValue((Int64)xlItem.LotSize);
+                    SetValue(xlItem.LotSize);
                     break;
                 case eMktFields.Instrument:
                     _value = xlItem.Instrument;
@@ -181,7 +181,7 @@ namespace MelleNix
                     SetValue(xlItem.ATP);
                     break;
                 case eMktFields.NetChangeOI:
-                    SetValue((xlItem.NetChangeOI));
+                    SetValue(xlItem.NetChangeOI);
                     break;
                 case eMktFields.TotalOI:
                     SetValue(xlItem.TotalOI);

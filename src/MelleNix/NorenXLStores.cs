@@ -37,7 +37,7 @@ namespace MelleNix
             try
             {
                 using (var stream = new MemoryStream(record))
-                    return (T)Convert.ChangeType(ProtoBuf.Serializer.Deserialize(typeof(T), stream), typeof(T));
+                    return ProtoBuf.Serializer.Deserialize<T>(stream);
             }
             catch (Exception ex)
             {

@@ -248,9 +248,7 @@ namespace MelleNix.pipeclient
             {
                 Info? info = asyncResult.AsyncState as Info;
 
-                var received = new byte[bytesRead];
-                Array.Copy(info.Buffer, received, bytesRead);
-                info.Data.Write(received, 0, bytesRead);
+                info.Data.Write(info.Buffer, 0, bytesRead);
 
                 info.StringBuilder.Append(Encoding.UTF8.GetString(info.Buffer, 0, bytesRead));
 
